@@ -169,6 +169,11 @@ namespace FenvoBex
 
 
 
+            //配置文件不存在时，生成 常青藤-辅助 菜单配置
+            if (!File.Exists(strRibbonLocation + "\\ribbon.xml"))
+            {
+                SaveConfig(strRibbonLocation);
+            }
             //读取配置文件  
             XmlDocument xpDoc = new XmlDocument();
             xpDoc.Load(strRibbonLocation + "\\ribbon.xml");
