@@ -82,6 +82,11 @@ namespace FenvoBex
         //删除常青藤菜单
         private void RemoveRibbon()
         {
+            //CAD不是菜单式启动时，没有常青藤选项卡，返回
+            if (RibbonServices.RibbonPaletteSet == null)
+            {
+                return;
+            }
             //Ribbon整体控制对象
             RibbonControl ribCon = RibbonServices.RibbonPaletteSet.RibbonControl;
             //删除常青藤选项卡，循环次数=当前选项卡页数

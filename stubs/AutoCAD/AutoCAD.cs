@@ -38,10 +38,10 @@ namespace Autodesk.AutoCAD.Runtime
 
 namespace Autodesk.AutoCAD.Ribbon
 {
-    //Ribbon 菜单模式一开始就已启用
+    //Ribbon 菜单模式一开始就已启用；置空即没有启用
     public static class RibbonServices
     {
-        public static RibbonPaletteSet RibbonPaletteSet { get; } = new RibbonPaletteSet();
+        public static RibbonPaletteSet RibbonPaletteSet { get; set; } = new RibbonPaletteSet();
     }
 
     public class RibbonPaletteSet

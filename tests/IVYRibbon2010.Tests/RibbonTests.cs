@@ -38,6 +38,18 @@ namespace IVYRibbon2010.Tests
             CommandLine.Run("UnInitIVYRibbon");
 
             Assert.Equal(new[] { "ACAD", "PLUGINS" }, tabs.Select(tab => tab.Id));
+
+            //Ribbon 菜单模式没有启用时，不出错
+            RibbonPaletteSet paletteSet = RibbonServices.RibbonPaletteSet;
+            RibbonServices.RibbonPaletteSet = null;
+            try
+            {
+                new AddRibbonPanel().UnInitIVYRibbon();
+            }
+            finally
+            {
+                RibbonServices.RibbonPaletteSet = paletteSet;
+            }
         }
 
         [Fact]
