@@ -153,7 +153,7 @@ namespace FenvoBex
                 xmlPanelFormat.AppendChild(xmlButtonFormatText);
             }
             xmlRibbonTab.AppendChild(xmlPanelFormat);
-            xmlDoc.ChildNodes.Item(1).AppendChild(xmlRibbonTab);
+            xmlRoot.AppendChild(xmlRibbonTab);
             xmlDoc.Save(strRibbonLocation + "\\ribbon.xml");
         }
 
